@@ -1,0 +1,10 @@
+using Microsoft.Xna.Framework.Net;
+
+namespace VibroParty.Vibration
+{
+    class PlayerVibrationTarget
+    {
+        public PlayerVibrationTarget() {
+        }
+    }
+}
