@@ -266,13 +266,13 @@ namespace VibroParty
                 return;
             }
             
-            InputManager.SuppressInputCounter -= gameTime.ElapsedRealTime.TotalMilliseconds;
+            InputManager.SuppressInputCounter -= gameTime.ElapsedGameTime.TotalMilliseconds;
             if( InputManager.SuppressInputCounter < 0 ) InputManager.SuppressInputCounter = 0;
             if( Guide.IsTrialMode )
             {
                 if( ActiveGame != null )
                 {
-                    TrialCounter -= gameTime.ElapsedRealTime.TotalSeconds;
+                    TrialCounter -= gameTime.ElapsedGameTime.TotalSeconds;
                     if( TrialCounter <= 0 )
                     {
                         TrialCounterEnd();
@@ -340,7 +340,7 @@ namespace VibroParty
         /// <param name="gameTime">Provides a snapshot of timing values.</param>
         protected override void Draw(GameTime gameTime)
         {
-            GraphicsDevice.Clear( Microsoft.Xna.Framework.Graphics.Color.Black );
+            GraphicsDevice.Clear( Microsoft.Xna.Framework.Color.Black );
             
             lock( ActiveGameLock )
             {

@@ -178,7 +178,7 @@ namespace VibroParty
         /// </summary>
         public void Update(GameTime gameTime)
         {
-            double ElapsedTime = gameTime.ElapsedRealTime.TotalMilliseconds;
+            double ElapsedTime = gameTime.ElapsedGameTime.TotalMilliseconds;
             UpdateStateInfo(ElapsedTime, Button.A, GamePad.GetState(Player).
                 Buttons.A, Keys.A);
             UpdateStateInfo(ElapsedTime, Button.B, GamePad.GetState(Player).

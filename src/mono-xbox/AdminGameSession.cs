@@ -119,7 +119,7 @@ namespace VibroParty
 			if (Session != null)
 				Session.Update();
 
-			StorageCountDown -= gameTime.ElapsedRealTime.TotalSeconds;
+			StorageCountDown -= gameTime.ElapsedGameTime.TotalSeconds;
 			if (StorageCountDown <= 0)
 			{
 				AttemptStorage();

@@ -162,6 +162,11 @@ namespace VibroParty.Player
 			if (ControllerVibe == null)
 			{
 				ControllerVibe = new ControllerVibrationTarget(player);
+				foreach (VibrationManager manager in VibrationManagers)
+				{
+					manager.AddTarget(ControllerVibe);
+					manager.AddTarget(VisualTarget);
+				}
 			}
 			else ControllerVibe.Player = player;
 

@@ -75,8 +75,8 @@ namespace VibroParty.Menu
         protected void SearchDone(IAsyncResult result)
         {
             AvailableNetworkSessionCollection SearchResult = NetworkSessionManager.EndGameSearch(result);
-            SetAvailableGames(SearchResult);
             Searching = false;
+            SetAvailableGames(SearchResult);
         }
 
         public void SetAvailableGames(AvailableNetworkSessionCollection sessions)

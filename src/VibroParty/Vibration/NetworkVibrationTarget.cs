@@ -47,7 +47,7 @@ namespace VibroParty.Vibration
                 Controller.SendData(Output, SendDataOptions.InOrder);
             }
 
-            SendCountdown -= gameTime.ElapsedRealTime.TotalMilliseconds;
+            SendCountdown -= gameTime.ElapsedGameTime.TotalMilliseconds;
 
             base.Update(gameTime);
         }
