@@ -70,16 +70,6 @@ namespace Microsoft.Xna.Framework.GamerServices
                 return added;
             }
         }
-
-        internal static SignedInGamer SignOut(PlayerIndex player)
-        {
-            lock (signedIn)
-            {
-                SignedInGamer gamer = signedIn.Find(g => g.PlayerIndex == player);
-                signedIn.Remove(gamer);
-                return gamer;
-            }
-        }
     }
 
     public class SignedInGamer : Gamer
@@ -100,11 +90,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         internal static void RaiseSignedIn(SignedInGamer gamer)
         {
             if (SignedIn != null) SignedIn(null, new SignedInEventArgs(gamer));
-        }
-
-        internal static void RaiseSignedOut(SignedInGamer gamer)
-        {
-            if (SignedOut != null) SignedOut(null, new SignedOutEventArgs(gamer));
         }
     }
 
@@ -138,17 +123,6 @@ namespace Microsoft.Xna.Framework.GamerServices
                 paneCount--;
                 SignedInGamer.RaiseSignedIn(gamer);
             }
-        }
-
-        /// <summary>
-        /// The stand-in's own call, for tests: that gamer signs out and leaves its session.
-        /// </summary>
-        public static void SignOut(PlayerIndex player)
-        {
-            SignedInGamer gamer = Gamer.SignOut(player);
-            if (gamer == null) return;
-            NetworkSession.Leave(gamer);
-            SignedInGamer.RaiseSignedOut(gamer);
         }
 
         /// <summary>

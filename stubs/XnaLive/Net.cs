@@ -410,13 +410,6 @@ namespace Microsoft.Xna.Framework.Net
             if (accepting != null && InviteAccepted != null) InviteAccepted(null, new InviteAcceptedEventArgs(accepting));
         }
 
-        internal static void Leave(SignedInGamer gamer)
-        {
-            NetworkSession view;
-            lock (Sync) view = FindView(gamer);
-            if (view != null) view.Dispose();
-        }
-
         /// <summary>
         /// Raises GamerJoined and GamerLeft for what happened since the last Update.
         /// </summary>
