@@ -168,7 +168,10 @@ namespace VibroParty.Tests
         public static IEnumerable<object> Start(Pad pad)
         {
             yield return 300;
-            yield return pad.Press(Pad.A);
+            pad.Button(Pad.A, true);
+            yield return 100;
+            pad.Button(Pad.A, false);
+            yield return 100;
         }
 
         public static MenuSystem ActiveMenu(Game1 game)
@@ -192,10 +195,16 @@ namespace VibroParty.Tests
             return window == null ? null : (string)Get(window, "Message");
         }
 
-        /// <summary>Waits out the input suppression, then moves to the item and presses A.</summary>
+        /// <summary>Waits until the game takes input again.</summary>
+        public static Until InputTaken()
+        {
+            return new Until("input", () => InputManager.SuppressInputCounter <= 0);
+        }
+
+        /// <summary>Moves to the item and presses A.</summary>
         public static IEnumerable<object> Choose(Pad pad, MenuSystem menu, string item)
         {
-            yield return new Until("input", () => InputManager.SuppressInputCounter <= 0);
+            yield return InputTaken();
             for (int i = 0; i < 12 && Selected(menu) != item; i++) yield return pad.Press(Pad.Down);
             Assert.Equal(item, Selected(menu));
             yield return pad.Press(Pad.A);
@@ -258,8 +267,10 @@ namespace VibroParty.Tests
             Export<SetFunc>("SDL_JoystickSetVirtualAxis")(Handle, 1, (short)(-y * 32767));
         }
 
+        /// <summary>Presses the button once the game takes input again.</summary>
         public IEnumerable<object> Press(int button)
         {
+            yield return GameRun.InputTaken();
             Button(button, true);
             yield return 100;
             Button(button, false);

@@ -21,7 +21,7 @@ namespace VibroParty.Tests
                 yield return Start(pad);
                 yield return Choose(pad, ActiveMenu(game), "Solo Session");
                 VibroPlayer player = Assert.Single(Players(game), p => p != null);
-                yield return new Until("input", () => InputManager.SuppressInputCounter <= 0);
+                yield return InputTaken();
                 pad.Stick(0.6f, -0.5f);
                 yield return 200;
                 Vector2 stick = GamePad.GetState(PlayerIndex.One).ThumbSticks.Left;
@@ -49,7 +49,7 @@ namespace VibroParty.Tests
                 yield return Start(one);
                 yield return Choose(one, ActiveMenu(game), "Local Session");
                 VibroPlayer[] players = Players(game);
-                yield return new Until("input", () => InputManager.SuppressInputCounter <= 0);
+                yield return InputTaken();
                 one.Stick(1, 0);
                 yield return 200;
                 Assert.Equal(1, two.Low, 2);
@@ -80,7 +80,7 @@ namespace VibroParty.Tests
                 Pad two = new Pad();
                 yield return new Until("second pad claims player Two", () => second.PlayerSet);
                 Assert.Equal(PlayerIndex.Two, second.Player);
-                yield return new Until("input", () => InputManager.SuppressInputCounter <= 0);
+                yield return InputTaken();
                 one.Stick(1, 0);
                 yield return 200;
                 Assert.Equal(1, two.Low, 2);
@@ -100,7 +100,6 @@ namespace VibroParty.Tests
                 yield return Choose(pad, main, "Solo Session");
                 VibroPlayer player = Players(game)[0];
                 MenuSystem start = (MenuSystem)Get(player, "StartMenu"), leave = (MenuSystem)Get(player, "ConfirmLeave");
-                yield return new Until("input", () => InputManager.SuppressInputCounter <= 0);
                 pad.Stick(1, 0);
                 yield return pad.Press(Pad.Start);
                 yield return Choose(pad, start, "Close Menu");

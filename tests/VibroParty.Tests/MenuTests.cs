@@ -36,13 +36,11 @@ namespace VibroParty.Tests
                 Pad pad = new Pad();
                 yield return Start(pad);
                 MenuSystem main = ActiveMenu(game);
-                yield return new Until("input", () => InputManager.SuppressInputCounter <= 0);
                 yield return pad.Press(Pad.Up);
                 Assert.Equal("Quit", Selected(main));
                 yield return pad.Press(Pad.A);
                 MenuSystem confirm = ActiveMenu(game);
                 Assert.Equal("Are you sure you want to exit?", Texts(confirm)[0]);
-                yield return new Until("input", () => InputManager.SuppressInputCounter <= 0);
                 Assert.Equal("Yes", Selected(confirm));
                 yield return pad.Press(Pad.Up);
                 Assert.Equal("No", Selected(confirm));
@@ -50,7 +48,6 @@ namespace VibroParty.Tests
                 Assert.Equal("Yes", Selected(confirm));
                 yield return pad.Press(Pad.B);
                 Assert.Same(main, ActiveMenu(game));
-                yield return new Until("input", () => InputManager.SuppressInputCounter <= 0);
                 yield return pad.Press(Pad.Back);
                 Assert.Same(confirm, ActiveMenu(game));
             }
@@ -71,7 +68,6 @@ namespace VibroParty.Tests
                 yield return Choose(pad, main, "Quit");
                 yield return Choose(pad, ActiveMenu(game), "Yes");
                 Assert.Equal("Before you exit, would you like to purchase the full version?", Texts(ActiveMenu(game))[0]);
-                yield return new Until("input", () => InputManager.SuppressInputCounter <= 0);
                 yield return pad.Press(Pad.Back);
                 Assert.Same(main, ActiveMenu(game));
                 yield return Choose(pad, main, "Quit");

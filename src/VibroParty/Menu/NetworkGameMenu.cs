@@ -57,6 +57,7 @@ namespace VibroParty.Menu
             lock (Items)
             {
                 Searching = true;
+                ActiveItem = 0;
                 Items.Clear();
                 AddItem(new NetworkGameMenuItem(null, null, Font));
                 AddItem("Searching...", null);
