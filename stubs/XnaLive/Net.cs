@@ -132,13 +132,14 @@ namespace Microsoft.Xna.Framework.Net
 
         /// <summary>
         /// Sends the writer's bytes to the recipient, or with none to every gamer in the
-        /// session, this one included; the writer is then empty.
+        /// session, this one included; the writer is then empty. A gamer who left can send no more.
         /// </summary>
         public void SendData(PacketWriter data, SendDataOptions options, NetworkGamer recipient)
         {
             byte[] packet = data.Take();
             lock (NetworkSession.Sync)
             {
+                if (IsDisposed) throw new ObjectDisposedException("LocalNetworkGamer");
                 foreach (NetworkSession view in Session.Shared.Views)
                     foreach (NetworkGamer gamer in view.Gamers)
                         if (gamer is LocalNetworkGamer && (recipient == null || gamer.Id == recipient.Id))

@@ -117,7 +117,8 @@ namespace VibroParty.Tests
                 yield return Choose(two, network, "Quick Session");
                 yield return new Until("joined", () => Session(game) is NetworkGameSession && Players(game)[1] != null && Players(other)[1] != null);
                 game.ReturnToMainMenu();
-                ((NetworkSession)Get(other, "Session")).Dispose();
+                other.Dispose();
+                Consoles.Remove(other);
                 yield return Choose(two, ActiveMenu(game), "Network Session");
                 yield return Choose(two, network, "Quick Session");
                 yield return new Until("hosted", () => Session(game) is NetworkGameSession && Players(game)[0] != null);
