@@ -48,7 +48,7 @@ namespace VibroParty.Vibration
         public override void Draw(SpriteBatch spriteBatch, Rectangle destination)
         {
             base.Draw(spriteBatch, destination);
-            string Controlling = "Left stick: sideways for pulse speed, up/down for strength.";
+            string Controlling = "Move the left stick to change pulse speed and strength.";
             Vector2 ControllingSize = VibroPlayer.ControllingFont.MeasureString(Controlling);
             spriteBatch.Draw(DirectVibrationManager.ControllerTexture,
                     new Rectangle(destination.Center.X - 150, destination.Top + 40,
