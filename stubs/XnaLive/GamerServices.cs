@@ -75,7 +75,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     public class SignedInGamer : Gamer
     {
         public static event EventHandler<SignedInEventArgs> SignedIn;
-        public static event EventHandler<SignedOutEventArgs> SignedOut;
+        public static event EventHandler<SignedOutEventArgs> SignedOut; //nobody signs out here
 
         public PlayerIndex PlayerIndex { get; private set; }
         public GamerPrivileges Privileges { get; private set; }
@@ -102,7 +102,6 @@ namespace Microsoft.Xna.Framework.GamerServices
     public class SignedOutEventArgs : EventArgs
     {
         public SignedInGamer Gamer { get; private set; }
-        public SignedOutEventArgs(SignedInGamer gamer) { Gamer = gamer; }
     }
 
     public static class Guide

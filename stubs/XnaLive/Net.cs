@@ -11,25 +11,18 @@ namespace Microsoft.Xna.Framework.Net
 {
     public enum NetworkSessionType
     {
-        Local,
-        SystemLink,
-        PlayerMatch,
-        Ranked
+        PlayerMatch
     }
 
     public enum SendDataOptions
     {
         None,
-        Reliable,
-        InOrder,
-        ReliableInOrder,
-        Chat
+        InOrder
     }
 
     public enum NetworkSessionJoinError
     {
         SessionNotFound,
-        SessionNotJoinable,
         SessionFull
     }
 
@@ -172,8 +165,6 @@ namespace Microsoft.Xna.Framework.Net
 
     public class InviteAcceptedEventArgs : EventArgs
     {
-        public SignedInGamer Gamer { get; private set; }
-        public InviteAcceptedEventArgs(SignedInGamer gamer) { Gamer = gamer; }
     }
 
     public class QualityOfService
@@ -246,7 +237,7 @@ namespace Microsoft.Xna.Framework.Net
 
         public bool AllowJoinInProgress;
         public bool AllowHostMigration;
-        public bool IsDisposed { get; private set; }
+        bool IsDisposed;
 
         public event EventHandler<GamerJoinedEventArgs> GamerJoined;
         public event EventHandler<GamerLeftEventArgs> GamerLeft;
@@ -408,7 +399,7 @@ namespace Microsoft.Xna.Framework.Net
                     else if (view != null && gamer.PlayerIndex == player) Invited = view.Shared;
                 }
             }
-            if (accepting != null && InviteAccepted != null) InviteAccepted(null, new InviteAcceptedEventArgs(accepting));
+            if (accepting != null && InviteAccepted != null) InviteAccepted(null, new InviteAcceptedEventArgs());
         }
 
         /// <summary>

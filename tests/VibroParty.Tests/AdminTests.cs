@@ -11,13 +11,6 @@ namespace VibroParty.Tests
 {
     public class AdminTests
     {
-        static NetworkSessionProperties Property0(int value)
-        {
-            NetworkSessionProperties properties = new NetworkSessionProperties();
-            properties[0] = value;
-            return properties;
-        }
-
         static string SeenFile()
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RemoteMasseuse");

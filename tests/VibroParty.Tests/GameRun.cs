@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Net;
 using VibroParty;
 using VibroParty.Menu;
 using VibroParty.Player;
@@ -137,6 +138,14 @@ namespace VibroParty.Tests
                 if (field != null) return field.GetValue(o);
             }
             throw new MissingFieldException(o.GetType().Name, name);
+        }
+
+        /// <summary>Session properties with property 0 (the privacy) set.</summary>
+        public static NetworkSessionProperties Property0(int value)
+        {
+            NetworkSessionProperties properties = new NetworkSessionProperties();
+            properties[0] = value;
+            return properties;
         }
 
         public static GameSession Session(Game1 game)

@@ -15,13 +15,6 @@ namespace VibroParty.Tests
     /// </summary>
     public class NetworkTests
     {
-        static NetworkSessionProperties Privacy(int privacy)
-        {
-            NetworkSessionProperties properties = new NetworkSessionProperties();
-            properties[0] = privacy;
-            return properties;
-        }
-
         static GameSession OtherConsole(Game1 game, Func<NetworkSession> session)
         {
             Guide.ShowSignIn(1, false);
@@ -67,13 +60,13 @@ namespace VibroParty.Tests
                 Assert.Equal("Creating session...", Message(game) ?? "Creating session...");
                 yield return new Until("public session", () => Session(game) is NetworkGameSession && Players(game)[0] != null);
                 Assert.Null(Message(game));
-                AvailableNetworkSession found = Assert.Single(NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, Privacy(0)));
+                AvailableNetworkSession found = Assert.Single(NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, Property0(0)));
                 Assert.Equal("Player One", found.HostGamertag);
                 game.ReturnToMainMenu();
                 yield return Choose(one, ActiveMenu(game), "Network Session");
                 yield return Choose(one, ActiveMenu(game), "Create Private Session");
                 yield return new Until("private session", () => Session(game) is NetworkGameSession && Players(game)[0] != null);
-                Assert.Empty(NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, Privacy(0)));
+                Assert.Empty(NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, Property0(0)));
                 Assert.Single(NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, null));
             }
         }
@@ -94,7 +87,7 @@ namespace VibroParty.Tests
                 Assert.Contains("No sessions found.", Texts(list));
                 Assert.Equal("Back to Main Menu", Texts(list)[Texts(list).Count - 1]);
                 yield return Choose(two, list, "Back to Main Menu");
-                GameSession other = OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 2, 0, Privacy(0)));
+                GameSession other = OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 2, 0, Property0(0)));
                 yield return Choose(two, ActiveMenu(game), "Network Session");
                 yield return Choose(two, network, "Find Session");
                 yield return new Until("host listed", () => Texts(list).Contains("Create new session"));
@@ -111,7 +104,7 @@ namespace VibroParty.Tests
             IEnumerable<object> Steps(Game1 game)
             {
                 Pad one = new Pad(), two = new Pad();
-                GameSession other = OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 4, 0, Privacy(0)));
+                GameSession other = OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 4, 0, Property0(0)));
                 yield return NetworkMenu(game, two);
                 MenuSystem network = ActiveMenu(game);
                 yield return Choose(two, network, "Quick Session");
@@ -122,7 +115,7 @@ namespace VibroParty.Tests
                 yield return Choose(two, ActiveMenu(game), "Network Session");
                 yield return Choose(two, network, "Quick Session");
                 yield return new Until("hosted", () => Session(game) is NetworkGameSession && Players(game)[0] != null);
-                Assert.Single(NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, Privacy(0)));
+                Assert.Single(NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, Property0(0)));
             }
         }
 
@@ -174,7 +167,7 @@ namespace VibroParty.Tests
             {
                 Guide.SimulateTrialMode = false;
                 Pad one = new Pad(), two = new Pad();
-                GameSession other = OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 2, 0, Privacy(0)));
+                GameSession other = OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 2, 0, Property0(0)));
                 Guide.ShowSignIn(1, false);
                 yield return Start(two);
                 yield return new Until("host", () => Players(other)[0] != null);
@@ -192,7 +185,7 @@ namespace VibroParty.Tests
             IEnumerable<object> Steps(Game1 game)
             {
                 Pad one = new Pad(), two = new Pad();
-                OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 2, 0, Privacy(0)));
+                OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 2, 0, Property0(0)));
                 yield return NetworkMenu(game, two);
                 yield return Choose(two, ActiveMenu(game), "Find Session");
                 MenuSystem list = ActiveMenu(game);
