@@ -104,14 +104,6 @@ namespace VibroParty.Player
 		public LocalVibroPlayer(PlayerIndex player, Game1 game)
 		{
 			Game = game;
-			ControllerVibe = new ControllerVibrationTarget(player);
-
-			foreach (VibrationManager manager in VibrationManagers)
-			{
-				manager.AddTarget(ControllerVibe);
-				manager.AddTarget(VisualTarget);
-			}
-
 			SetPlayer(player);
 		}
 

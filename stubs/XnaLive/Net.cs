@@ -389,17 +389,17 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         internal static void Invite(PlayerIndex player)
         {
-            SignedInGamer accepting = null;
+            bool accepted = false;
             lock (Sync)
             {
                 foreach (SignedInGamer gamer in Gamer.SignedInGamers)
                 {
                     NetworkSession view = FindView(gamer);
-                    if (view == null && accepting == null) accepting = gamer;
-                    else if (view != null && gamer.PlayerIndex == player) Invited = view.Shared;
+                    if (view == null) accepted = true;
+                    else if (gamer.PlayerIndex == player) Invited = view.Shared;
                 }
             }
-            if (accepting != null && InviteAccepted != null) InviteAccepted(null, new InviteAcceptedEventArgs());
+            if (accepted && InviteAccepted != null) InviteAccepted(null, new InviteAcceptedEventArgs());
         }
 
         /// <summary>
