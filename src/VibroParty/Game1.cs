@@ -344,7 +344,7 @@ namespace VibroParty
             
             lock( ActiveGameLock )
             {
-                SpriteBatch batch = new SpriteBatch( GraphicsDevice );
+                SpriteBatch batch = spriteBatch;
                 batch.Begin();
                 
                 batch.Draw( Background, new Rectangle( 0, 0, 1280, 720 ), Color.White );
@@ -374,7 +374,7 @@ namespace VibroParty
             {
                 if( Message != null )
                 {
-                    SpriteBatch batch = new SpriteBatch( GraphicsDevice );
+                    SpriteBatch batch = spriteBatch;
                     batch.Begin();
                     Message.Draw( batch );
                     batch.End();
@@ -383,7 +383,7 @@ namespace VibroParty
             
             if( AdminMode )
             {
-                SpriteBatch batch = new SpriteBatch( GraphicsDevice );
+                SpriteBatch batch = spriteBatch;
                 batch.Begin();
                 batch.DrawString( VibroPlayer.ControllingFont, "Admin", new Vector2( 128, 72 ), Color.White );
                 batch.End();
@@ -428,7 +428,10 @@ namespace VibroParty
             }
             else
             {
-                ActiveGame = session;
+                lock( ActiveGameLock )
+                {
+                    ActiveGame = session;
+                }
                 lock( MessageLock )
                 {
                     Message = null;
@@ -438,7 +441,10 @@ namespace VibroParty
 
         public void SessionCreated( NetworkGameSession session )
         {
-            ActiveGame = session;
+            lock( ActiveGameLock )
+            {
+                ActiveGame = session;
+            }
             lock( MessageLock )
             {
                 Message = null;
@@ -633,7 +639,10 @@ namespace VibroParty
         
         public void ShowDismissableMessage( string message )
         {
-            Message = new MessageWindow( new Rectangle( 0, 0, 1280, 720 ), message, PrimaryInput, OKMenu );
+            lock( MessageLock )
+            {
+                Message = new MessageWindow( new Rectangle( 0, 0, 1280, 720 ), message, PrimaryInput, OKMenu );
+            }
         }
 
         public void TrialCounterEnd( )
@@ -641,6 +650,7 @@ namespace VibroParty
             Message = new MessageWindow( new Rectangle( 0, 0, 1280, 720 ), "The trial version only allows sessions to last one minute.\nWould you like to purchase the full version?", PrimaryInput, TrialEndMenu );
             lock( ActiveGameLock )
             {
+                ActiveGame.Dispose();
                 ActiveGame = null;
             }
         }
@@ -701,7 +711,16 @@ namespace VibroParty
         
         protected void InviteDone( IAsyncResult result )
         {
-            NetworkSession session = NetworkSessionManager.EndJoinInvited( result );
+            NetworkSession session;
+            try
+            {
+                session = NetworkSessionManager.EndJoinInvited( result );
+            }
+            catch( NetworkSessionJoinException )
+            {
+                ShowDismissableMessage( "Unable to join session." );
+                return;
+            }
             
             ClearMessage();
             

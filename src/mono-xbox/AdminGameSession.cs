@@ -59,8 +59,9 @@ namespace VibroParty
 					while (!reader.EndOfStream)
 					{
 						string readln = reader.ReadLine();
-						if (!GamersSeen.Contains(readln))
-							GamersSeen.Add(readln);
+						lock (GamersSeen)
+							if (!GamersSeen.Contains(readln))
+								GamersSeen.Add(readln);
 					}
 					stream.Close();
 				}
@@ -109,8 +110,9 @@ namespace VibroParty
 		/// </summary>
 		protected void session_GamerJoined(object sender, GamerJoinedEventArgs e)
 		{
-			if (!GamersSeen.Contains(e.Gamer.Gamertag))
-				GamersSeen.Add(e.Gamer.Gamertag);
+			lock (GamersSeen)
+				if (!GamersSeen.Contains(e.Gamer.Gamertag))
+					GamersSeen.Add(e.Gamer.Gamertag);
 		}
 
 		public override void Update(GameTime gameTime)
@@ -136,6 +138,7 @@ namespace VibroParty
 			batch.DrawString(Player.VibroPlayer.NameFont, "Gamertags seen: " + GamersSeen.Count,
 				new Vector2(300, 300), Color.White);
 			batch.End();
+			batch.Dispose();
 		}
 	}
 }

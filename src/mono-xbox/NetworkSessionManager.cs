@@ -115,8 +115,8 @@ namespace VibroParty
 			lock (CurrentSessionLock)
 			{
 				ClearExistingSession();
-				ret = NetworkSession.EndFind(result);
 				SearchOrJoinOn = false;
+				ret = NetworkSession.EndFind(result);
 			}
 			return ret;
 		}
@@ -162,8 +162,8 @@ namespace VibroParty
 			lock (CurrentSessionLock)
 			{
 				ClearExistingSession();
-				CurrentSession = NetworkSession.EndJoinInvited(result);
 				SearchOrJoinOn = false;
+				CurrentSession = NetworkSession.EndJoinInvited(result);
 			}
 			return CurrentSession;
 		}

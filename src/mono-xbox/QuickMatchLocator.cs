@@ -40,8 +40,16 @@ namespace VibroParty
 
 		protected void LookupDone(IAsyncResult result)
 		{
-			AvailableNetworkSessionCollection availableSessions =
-				NetworkSessionManager.EndGameSearch(result);
+			AvailableNetworkSessionCollection availableSessions;
+			try
+			{
+				availableSessions = NetworkSessionManager.EndGameSearch(result);
+			}
+			catch (Exception)
+			{
+				Game.ShowDismissableMessage("Unable to search for sessions.");
+				return;
+			}
 
 			AvailableSessions = new List<AvailableNetworkSession>();
 
@@ -96,6 +104,8 @@ namespace VibroParty
 					RetryCount++;
 					TryToJoinSession();
 				}
+				else
+					Game.QuickMatchLookupDone(null);
 			}
 		}
 	}

@@ -46,6 +46,7 @@ namespace VibroParty.Tests
                 List<string> seen = (List<string>)Get(admin, "GamersSeen");
                 yield return new Until("own gamertag and the stored one", () => seen.Count == 2);
                 Assert.Contains("Old Friend", seen);
+                Assert.Equal(1, Batches(game));
 
                 Guide.ShowSignIn(1, false);
                 NetworkSession.Join(Assert.Single(NetworkSession.Find(Game1.NetworkType, 1, Property0(2)))).Dispose();

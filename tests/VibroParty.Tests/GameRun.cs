@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Net;
 using VibroParty;
 using VibroParty.Menu;
@@ -202,6 +203,14 @@ namespace VibroParty.Tests
         {
             object window = Get(game, "Message");
             return window == null ? null : (string)Get(window, "Message");
+        }
+
+        /// <summary>The sprite batches that the graphics device holds undisposed: the game keeps one.</summary>
+        public static int Batches(Game1 game)
+        {
+            List<WeakReference> resources = (List<WeakReference>)Get(game.GraphicsDevice, "_resources");
+            lock (Get(game.GraphicsDevice, "_resourcesLock"))
+                return resources.FindAll(r => r.Target is SpriteBatch batch && !batch.IsDisposed).Count;
         }
 
         /// <summary>Waits until the game takes input again.</summary>

@@ -20,6 +20,7 @@ namespace VibroParty.Tests
                 yield return 300;
                 Assert.True(GamePad.GetState(PlayerIndex.Two).IsConnected);
                 Assert.NotNull(Get(game, "StartGameMenu"));
+                Assert.Equal(1, Batches(game));
                 yield return two.Press(Pad.Start);
                 Assert.Null(Get(game, "StartGameMenu"));
                 Assert.Equal(PlayerIndex.Two, ((InputManager)Get(game, "PrimaryInput")).Player);

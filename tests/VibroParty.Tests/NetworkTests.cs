@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
 using VibroParty.Menu;
@@ -85,6 +86,7 @@ namespace VibroParty.Tests
                 MenuSystem list = ActiveMenu(game);
                 yield return new Until("search", () => Texts(list).Contains("Create new session"));
                 Assert.Contains("No sessions found.", Texts(list));
+                Assert.Equal(1, Batches(game));
                 Assert.Equal("Back to Main Menu", Texts(list)[Texts(list).Count - 1]);
                 yield return Choose(two, list, "Back to Main Menu");
                 GameSession other = OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 2, 0, Property0(0)));
@@ -175,6 +177,29 @@ namespace VibroParty.Tests
                 yield return one.Press(Pad.Start);
                 yield return Choose(one, (MenuSystem)Get(host, "StartMenu"), "Send Invite");
                 yield return new Until("joined by invite", () => BothPlayers(Session(game)) && BothPlayers(other));
+            }
+        }
+
+        [Fact]
+        public void InviteToAFullSessionShowsAnErrorAndSearchesStillRun()
+        {
+            Play(Steps);
+            IEnumerable<object> Steps(Game1 game)
+            {
+                Guide.SimulateTrialMode = false;
+                Pad one = new Pad(), two = new Pad();
+                OtherConsole(game, () => NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 2, 0, Property0(0)));
+                Guide.ShowSignIn(1, false);
+                NetworkSession.Join(NetworkSession.Find(NetworkSessionType.PlayerMatch, 1, null)[0]);
+                Guide.ShowSignIn(1, false);
+                yield return Start(two);
+                Guide.ShowGameInvite(PlayerIndex.One, null);
+                yield return new Until("join error", () => Message(game) == "Unable to join session.");
+                Assert.Equal(1, Batches(game));
+                yield return two.Press(Pad.A);
+                yield return Choose(two, ActiveMenu(game), "Network Session");
+                yield return Choose(two, ActiveMenu(game), "Find Session");
+                yield return new Until("search", () => Texts(ActiveMenu(game)).Contains("No sessions found."));
             }
         }
 

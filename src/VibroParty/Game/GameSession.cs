@@ -56,6 +56,8 @@ namespace VibroParty
 
         public virtual void Dispose()
         {
+            SignedInGamer.SignedOut -= new EventHandler<SignedOutEventArgs>(session_SignedOut);
+            SignedInGamer.SignedIn -= new EventHandler<SignedInEventArgs>(session_SignedIn);
         }
 
         public virtual void Update(GameTime gameTime)
@@ -97,6 +99,7 @@ namespace VibroParty
                 Color.White);
             
             spriteBatch.End();
+            spriteBatch.Dispose();
         }
 
         public bool AddPlayer(VibroPlayer player)

@@ -44,7 +44,15 @@ namespace VibroParty
 
         protected void CreateDone(IAsyncResult result)
         {
-            SetSession(NetworkSessionManager.EndCreate(result));
+            try
+            {
+                SetSession(NetworkSessionManager.EndCreate(result));
+            }
+            catch (Exception)
+            {
+                Game.ShowDismissableMessage("Unable to create session.");
+                return;
+            }
             Game.SessionCreated(this);
         }
 
@@ -77,6 +85,7 @@ namespace VibroParty
         {
             if (Session != null)
                 Session.Dispose();
+            base.Dispose();
         }
     }
 }

@@ -75,7 +75,18 @@ namespace VibroParty.Menu
 
         protected void SearchDone(IAsyncResult result)
         {
-            AvailableNetworkSessionCollection SearchResult = NetworkSessionManager.EndGameSearch(result);
+            AvailableNetworkSessionCollection SearchResult;
+            try
+            {
+                SearchResult = NetworkSessionManager.EndGameSearch(result);
+            }
+            catch (Exception)
+            {
+                Searching = false;
+                Game.ReturnToMainMenu();
+                Game.ShowDismissableMessage("Unable to search for sessions.");
+                return;
+            }
             Searching = false;
             SetAvailableGames(SearchResult);
         }
@@ -134,6 +145,7 @@ namespace VibroParty.Menu
                 spriteBatch.Draw(VibroPlayer.PixelTexture, Position, TrueBlack);
                 Draw(spriteBatch);
                 spriteBatch.End();
+                spriteBatch.Dispose();
             }
         }
     }

@@ -105,6 +105,7 @@ namespace VibroParty.Menu
 			sb.Begin();
 			Draw(sb);
 			sb.End();
+			sb.Dispose();
 		}
 
 		//Called to abort current menu operation
