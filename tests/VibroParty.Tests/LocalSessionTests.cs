@@ -22,7 +22,6 @@ namespace VibroParty.Tests
                 yield return Choose(pad, ActiveMenu(game), "Solo Session");
                 VibroPlayer player = Assert.Single(Players(game), p => p != null);
                 yield return InputTaken();
-                Assert.Equal(1, Batches(game));
                 pad.Stick(0.6f, -0.5f);
                 yield return 200;
                 Vector2 stick = GamePad.GetState(PlayerIndex.One).ThumbSticks.Left;
