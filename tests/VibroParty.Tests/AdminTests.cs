@@ -75,12 +75,12 @@ namespace VibroParty.Tests
             Play(Steps);
             IEnumerable<object> Steps(Game1 game)
             {
-                Guide.SimulateTrialMode = false;
                 yield return 100;
                 Guide.ShowSignIn(1, false);
                 AdminGameSession admin = new AdminGameSession(game);
                 Consoles.Add(admin);
                 Guide.ShowSignIn(1, false);
+                Guide.SimulateTrialMode = false;
                 List<string> seen = (List<string>)Get(admin, "GamersSeen");
                 yield return new Until("the game's gamer counted", () => seen.Contains("Player Two"));
                 yield return new Until("and gone", () => NetworkSession.Find(Game1.NetworkType, 1, Property0(2))[0].CurrentGamerCount == 1);
