@@ -344,15 +344,14 @@ namespace VibroParty
             
             lock( ActiveGameLock )
             {
-                SpriteBatch batch = spriteBatch;
-                batch.Begin();
+                spriteBatch.Begin();
                 
-                batch.Draw( Background, new Rectangle( 0, 0, 1280, 720 ), Color.White );
+                spriteBatch.Draw( Background, new Rectangle( 0, 0, 1280, 720 ), Color.White );
                 
                 if( ActiveGame == null )
                 {
-                    batch.Draw( TitleScreen, new Rectangle( 0, 0, 1280, 720 ), Color.White );
-                    batch.End();
+                    spriteBatch.Draw( TitleScreen, new Rectangle( 0, 0, 1280, 720 ), Color.White );
+                    spriteBatch.End();
                     
                     if( StartGameMenu != null )
                     {
@@ -365,7 +364,7 @@ namespace VibroParty
                 }
                 else
                 {
-                    batch.End();
+                    spriteBatch.End();
                     ActiveGame.Draw( GraphicsDevice );
                 }
             }
@@ -374,19 +373,17 @@ namespace VibroParty
             {
                 if( Message != null )
                 {
-                    SpriteBatch batch = spriteBatch;
-                    batch.Begin();
-                    Message.Draw( batch );
-                    batch.End();
+                    spriteBatch.Begin();
+                    Message.Draw( spriteBatch );
+                    spriteBatch.End();
                 }
             }
             
             if( AdminMode )
             {
-                SpriteBatch batch = spriteBatch;
-                batch.Begin();
-                batch.DrawString( VibroPlayer.ControllingFont, "Admin", new Vector2( 128, 72 ), Color.White );
-                batch.End();
+                spriteBatch.Begin();
+                spriteBatch.DrawString( VibroPlayer.ControllingFont, "Admin", new Vector2( 128, 72 ), Color.White );
+                spriteBatch.End();
             }
             
             base.Draw(gameTime);
