@@ -54,7 +54,7 @@ namespace VibroParty.Player
                 PlayerIndex player = ((LocalNetworkGamer)gamer).SignedInGamer.PlayerIndex;
                 Input = new InputManager(player);
                 NetworkVibrationTarget = new NetworkVibrationTarget((LocalNetworkGamer)gamer);
-                ControllerTarget = new ControllerVibrationTarget(((LocalNetworkGamer)gamer).SignedInGamer.PlayerIndex);
+                ControllerTarget = new ControllerVibrationTarget(player);
                 foreach (VibrationManager v in VibrationManagers)
                     v.AddTarget(ControllerTarget);
 
@@ -178,13 +178,13 @@ namespace VibroParty.Player
                     }
                     else if (method == "updateVibrationState")
                     {
-                        ((NetworkVibroPlayer)sender.Tag).VisualTarget.SetVibration(
+                        senderPlayer.VisualTarget.SetVibration(
                             NetInput.ReadDouble(),
                             NetInput.ReadDouble());
                     }
                     else if (method == "updateControlStatus")
                     {
-                        ((NetworkVibroPlayer)sender.Tag).UpdateControlStatus(
+                        senderPlayer.UpdateControlStatus(
                             NetInput.ReadByte(),
                             NetInput.ReadBoolean(),
                             NetInput.ReadBoolean());
@@ -192,13 +192,13 @@ namespace VibroParty.Player
                     }
                     else if (method == "updateVibeType")
                     {
-                        ((NetworkVibroPlayer)sender.Tag).UpdateVibeType(
+                        senderPlayer.UpdateVibeType(
                             NetInput.ReadInt16());
                     }
                     else if (method == "updateVibrationManager")
                     {
                         String managerName = NetInput.ReadString();
-                        foreach (VibrationManager v in ((NetworkVibroPlayer)sender.Tag).VibrationManagers)
+                        foreach (VibrationManager v in senderPlayer.VibrationManagers)
                         {
                             if (v.ToString() == managerName)
                             {
