@@ -29,7 +29,7 @@ namespace VibroParty
 		{
 			NetworkSessionProperties searchProperties = new NetworkSessionProperties();
 
-			searchProperties[0] = 0;
+			searchProperties[0] = (int)NetworkGameSession.SessionPrivacy.Public;
 			NetworkSessionManager.BeginGameSearch(2, searchProperties, LookupDone);
 		}
 

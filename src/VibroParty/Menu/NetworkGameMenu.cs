@@ -21,7 +21,7 @@ namespace VibroParty.Menu
             if (Game1.AdminMode && session != null)
             { 
                 Text += " (";
-                Text += session.SessionProperties[0] == 0 ? "public" : " private";
+                Text += session.SessionProperties[0] == (int)NetworkGameSession.SessionPrivacy.Public ? "public" : " private";
                 Text += " " + session.CurrentGamerCount + ")";
             }
         }
@@ -69,7 +69,7 @@ namespace VibroParty.Menu
         protected void BeginSearchThread(object threadContext)
         {
             NetworkSessionProperties sessionProperties = new NetworkSessionProperties();
-            sessionProperties[0] = 0;
+            sessionProperties[0] = (int)NetworkGameSession.SessionPrivacy.Public;
             NetworkSessionManager.BeginGameSearch(1, Game1.AdminMode ? null : sessionProperties, SearchDone);
         }
 
